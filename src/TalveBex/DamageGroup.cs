@@ -1,5 +1,4 @@
 using HarmonyLib;
-using HarmonyLib.Tools;
 using UnityEngine;
 using UnityEngine.UI;
 
