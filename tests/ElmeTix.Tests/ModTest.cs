@@ -25,6 +25,8 @@ namespace ElmeTix.Tests
       // What a game restart forgets: the remembered tabs and the measured settings.
       ((Dictionary<string, int>)typeof(CraftTabs).GetField("remembered", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
       BiomeTabs.ResetSettings();
+      Localization.instance.SetLanguage("English");
+      ZInput.GamepadActive = false;
       Host.Start(ConfigPath);
       (Workbench, Forge) = Host.BuildWorld();
       Host.NewGui();
