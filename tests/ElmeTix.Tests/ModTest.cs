@@ -41,7 +41,7 @@ namespace ElmeTix.Tests
     /// <summary>
     /// What the action writes to the console (the mod's log).
     /// </summary>
-    protected static string Log(Action action)
+    internal static string Log(Action action)
     {
       TextWriter console = Console.Out;
       var log = new StringWriter();
