@@ -24,9 +24,9 @@ namespace Jotunn
 
 namespace Jotunn.Utils
 {
-  public enum CompatibilityLevel { NotEnforced, VersionCheckOnly, EveryoneMustHaveMod }
+  public enum CompatibilityLevel { NotEnforced }
 
-  public enum VersionStrictness { None, Major, Minor, Patch }
+  public enum VersionStrictness { None }
 
   [AttributeUsage(AttributeTargets.Class)]
   public class NetworkCompatibilityAttribute : Attribute

@@ -278,8 +278,7 @@ public class InventoryGui : MonoBehaviour
     var hint = new GameObject("GamepadHint");
     hint.transform.SetParent(rt, false);
     go.AddComponent<UIGamePad>().m_hint = hint;
-    go.AddComponent<Button>().onClick.AddListener(() => UpdateCraftingPanel());
-    return go.GetComponent<Button>();
+    return go.AddComponent<Button>();
   }
 
   public static bool IsVisible() => instance != null && instance.visible;
