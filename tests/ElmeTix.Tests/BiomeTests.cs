@@ -23,12 +23,14 @@ namespace ElmeTix.Tests
 
     static Biome Tab(Recipe recipe) => (Biome)new BiomeTabs().PageOf(recipe);
 
-    static void Convert<T>(string from, string to) where T : UnityEngine.Component
+    /// <summary>
+    /// A converter of that kind in the scene.
+    /// </summary>
+    static T InScene<T>() where T : UnityEngine.Component
     {
       var go = new UnityEngine.GameObject(typeof(T).Name, typeof(T));
       ZNetScene.instance.m_prefabs.Add(go);
-      if (go.GetComponent<T>() is CookingStation cooking) cooking.m_conversion.Add(new CookingStation.ItemConversion { m_from = Host.Item(from), m_to = Host.Item(to) });
-      if (go.GetComponent<T>() is Fermenter fermenter) fermenter.m_conversion.Add(new Fermenter.ItemConversion { m_from = Host.Item(from), m_to = Host.Item(to) });
+      return go.GetComponent<T>();
     }
 
     [Fact]
@@ -42,11 +44,11 @@ namespace ElmeTix.Tests
       AtWorkbench("Pie", "IronScrap");
       AtWorkbench("Pie", "Wood");
       Recipe fromPie = AtWorkbench("PieSlice", "Pie", "Chitin");
-      Convert<CookingStation>("Resin", "Glue");
+      InScene<CookingStation>().m_conversion.Add(new CookingStation.ItemConversion { m_from = Host.Item("Resin"), m_to = Host.Item("Glue") });
       AtWorkbench("Glue", "IronScrap");
       Recipe fromGlue = AtWorkbench("Glued", "Glue");
       AtWorkbench("MeadBase", "Chitin");
-      Convert<Fermenter>("MeadBase", "Mead");
+      InScene<Fermenter>().m_conversion.Add(new Fermenter.ItemConversion { m_from = Host.Item("MeadBase"), m_to = Host.Item("Mead") });
       Recipe fromMead = AtWorkbench("Drink", "Mead");
       AtWorkbench("Egg", "Hen");
       AtWorkbench("Hen", "Egg");
