@@ -30,7 +30,7 @@ namespace ElmeTix
     public override Sprite Icon(int page) => Biomes.Icon((Biome)page);
 
     // "?" instead of the name for the Other tab
-    public override string ButtonText(int page) => page == 10 ? "?" : Name(page);
+    public override string ButtonText(int page) => page == (int)Biome.Other ? "?" : Name(page);
     public override string TooltipText(int page, int count) =>
       $"{TalveBex.Translations.Get("$valbedex_tabs_recipes")}: {count}";
 

@@ -20,9 +20,6 @@ namespace ElmeTix
     Mistlands,
     Ashlands,
     DeepNorth,
-    /// <summary>
-    /// Must stay 10: BiomeTabs.ButtonText tests page == 10.
-    /// </summary>
     Other,
   }
 
