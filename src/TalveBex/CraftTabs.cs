@@ -274,7 +274,7 @@ namespace TalveBex
                 }
                 // Переставлять кнопки нужно, только когда поменялось число рецептов на вкладках:
                 // иначе кнопка под мышью не дёргается и подсказка не закрывается.
-                if (oldCounts[p] > 0 != counts[p] > 0 || oldCounts[p] != counts[p])
+                if (oldCounts[p] != counts[p])
                 {
                     layoutDirty = true;
                 }
