@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
-using Jotunn;
 using Jotunn.Utils;
 using UnityEngine;
 
